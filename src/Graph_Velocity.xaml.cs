@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using OxyPlot;
+
+namespace R525P_Interface
+{
+    /// <summary>
+    /// Interaction logic for GraphVelocity.xaml
+    /// </summary>
+    public partial class GraphVelocity : Window
+    {
+        public MainInterface _parentClass;
+        public System.Threading.Timer myTimerQV;
+        public List<DataPoint> itemSourceVelocity = new List<DataPoint>();
+        public bool graphOn = false;
+        public bool clickedOneTime = false;
+        private int yAxisMaximum = int.MinValue;
+        private int yAxisMinimum = int.MaxValue;
+        
+        /// <summary>
+        /// Class Constructor.
+        /// </summary>
+        public GraphVelocity()
+        {
+            InitializeComponent();
+            lineSeriesVelocity.ItemsSource = itemSourceVelocity;
+        }
+
+        /// <summary>
+        /// Empties the OxyPlot Graph.
+        /// </summary>
+        private void Stop_Graphing(object sender, RoutedEventArgs e)
+        {
+            itemSourceVelocity.Clear();
+            linearAxisBottomVelocity.Maximum = 100;
+            linearAxisBottomVelocity.Minimum = 0;
+            yAxis.Minimum = 0;
+            yAxis.Maximum = 100;
+            yAxis.MajorStep = 50;
+        }
+
+        /// <summary>
+        /// Calls the Stop_Graphing function when the graphing window is closed.
+        /// </summary>
+        protected override void OnClosed(System.EventArgs e)
+        {
+            Stop_Graphing(null, null);
+            base.OnClosed(e);
+        }
+
+        /// <summary>
+        /// Not used.
+        /// </summary>
+        public void updateValues(string command, int value)
+        {
+            
+        }
+
+        /// <summary>
+        /// This function occurs from clicking the "Start" button in the Velocity window. The function uses a mutlithreaded timer to continuously update the OxyPlot Graph. The graph updates chronologically as denoted by the axes.
+        /// </summary>
+        private void Start_Graphing(object sender, RoutedEventArgs e)
+        {
+            if (clickedOneTime == false)
+            {
+                myTimerQV = new System.Threading.Timer((_) =>
+                {
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        if (graphOn == true)
+                        {
+                            int qv = ((MainInterface)Owner).myDataProperty.QV; // Get QV.
+                            itemSourceVelocity.Add(new DataPoint(itemSourceVelocity.Count, qv)); // Put QV on the graph.
+
+                            // Here are lots of conditional checks to make sure that the graphing axes are appropriate for the plots (i.e range from 1 - 100, 2 - 200, 3 - 300, etc).
+                            if (qv > yAxisMaximum)
+                            {
+                                yAxisMaximum = qv;
+                            }
+                            if (qv < yAxisMinimum)
+                            {
+                                yAxisMinimum = qv;
+                            }
+                            if (yAxisMaximum >= 0)
+                                yAxis.Maximum = yAxisMaximum + .2 * yAxisMaximum;
+                            else
+                                yAxis.Maximum = yAxisMaximum - .2 * yAxisMaximum;
+
+                            if (yAxisMinimum >= 0)
+                                yAxis.Minimum = yAxisMinimum - .2 * yAxisMinimum;
+                            else
+                                yAxis.Minimum = yAxisMinimum + .2 * yAxisMinimum;
+
+                            // After more than 100 points, we will want to make the graph "move" so that it follows the Velocity Channel.
+                            // NOTE: If this section is left out, OxyPlot will slow down execution after the 600th point is placed because the x-axis will be too dense.
+                            if (itemSourceVelocity.Count > 100)
+                            {
+                                linearAxisBottomVelocity.Minimum = itemSourceVelocity.Count - 100; 
+                                linearAxisBottomVelocity.Maximum = Math.Max(10, itemSourceVelocity.Count);
+                            }
+
+                            // Want to round the y-axis maxmum and minmum so that we get a step size that is a multiple of 10 int values.
+                            int steps = (int)Math.Round(Math.Abs(yAxis.Maximum - yAxis.Minimum));
+                            if (steps != 0)
+                            {
+                                if (steps < 500)
+                                {
+                                    if(Math.Round((steps / 3.0 / 10.0), 0) * 10 > 0)
+                                        yAxis.MajorStep = Math.Round((steps / 3.0 / 10.0), 0) * 10;
+                                    else
+                                        yAxis.MajorStep = 1;
+                                }
+                                if (steps > 500 && steps < 10000)
+                                {
+                                    if (Math.Round((steps / 3.0 / 100.0), 0) * 100 > 0)
+                                        yAxis.MajorStep = Math.Round((steps / 3.0 / 100.0), 0) * 100;
+                                    else
+                                        yAxis.MajorStep = 1;
+                                }
+                                if (steps > 10000)
+                                {
+                                    if (Math.Round((steps / 3.0 / 1000.0), 0) * 1000 > 0)
+                                        yAxis.MajorStep = Math.Round((steps / 3.0 / 1000.0), 0) * 1000;
+                                    else
+                                        yAxis.MajorStep = 1;
+                                }
+                            }
+                            // Do not remove below. Though redundant, a refresh needs to be called.
+                            // NOTE: This next line refreshes the OxyPlot Graph for every item change. 
+                            myVelocityPlot.RefreshPlot(true);
+                        }
+                    }));
+
+
+                });
+            }
+
+            // The user input which changes the text of the "Start" button and the current functionality of the button.
+            if ((string) buttonStart.Content == "Pause")
+            {
+                buttonStart.Content = "Start";
+                graphOn = false;
+            }
+            else
+            {
+                // The timer starts immediately. The "450" means the refresh rate is 450 milliseconds.
+                myTimerQV.Change(0, 450);
+                buttonStart.Content = "Pause";
+                graphOn = true;
+            }
+            clickedOneTime = true;
+        }
+
+        /// <summary>
+        /// Not used.
+        /// </summary>
+        private void scrollBarVelocity_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            double i = ((ScrollBar) sender).Value;
+        }
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            if (myTimerQV != null)
+            {
+                myTimerQV.Change(-1, -1);
+                myTimerQV.Dispose();
+            }
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+
+        }
+    }
+}
