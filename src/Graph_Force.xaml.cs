@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -15,6 +16,12 @@ namespace R525P_Interface
     /// </summary>
     public partial class GraphForce : Window
     {
+        public System.Threading.Timer myTimerCF;
+        public List<DataPoint> itemSourceForce = new List<DataPoint>();
+        public bool graphOn = false;
+        public bool clickedOneTime = false;
+        private int yAxisMaximum = int.MinValue;
+        private int yAxisMinimum = int.MaxValue;
 
         /// <summary>
         /// Class Constructor

@@ -69,6 +69,7 @@ namespace R525P_Interface
             mySerialPort.ReadTimeout = 3000;
 
             InitializeComponent();
+            DataContext = myDataProperty;
             bgWorkerRetreiveData.WorkerReportsProgress = true;
             bgWorkerRetreiveData.DoWork += bgWorkerRetreiveData_DoWork;
             bgWorkerRetreiveData.RunWorkerCompleted += bgWorkerRetreiveData_RunWorkerCompleted;

@@ -80,6 +80,7 @@ namespace R525P_Interface
         private int _PI;
         private int _AH;
         private string _FR;
+        private int _CF;
 
         public void clearDebug()
         {
@@ -508,6 +509,12 @@ namespace R525P_Interface
         {
             get { return _FR; }
             set { _FR = value; RaisePropertyChanged("FR"); }
+        }
+
+        public int CF
+        {
+            get { return _CF; }
+            set { _CF = value; RaisePropertyChanged("CF"); }
         }
 
         public int ES
