@@ -163,7 +163,7 @@ namespace R525P_Interface
                 (tb.ToolTip as ToolTip).IsOpen = true;
 
                 //reset the binding, reset the wrong entry
-                tb.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
+                sliderCaptureEvery_ValueChanged(null, null);
             }
             else
             {
