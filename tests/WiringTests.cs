@@ -44,9 +44,13 @@ namespace R525P_Interface.Tests
                             faults.Add(Source.Describe(window, element));
                         if (Source.Reaches(methods, handler, @"SelectedItem\)\.Tag") && (!element.Elements().Any() || element.Elements().Any(item => item.Attribute("Tag") == null)))
                             faults.Add("items of " + Source.Describe(window, element));
-                        if (element.Name.LocalName == "Slider" && Source.Reaches(methods, handler, @"Tag\s*\+\s*\w+\.Value")
-                            && ((string)element.Attribute("IsSnapToTickEnabled") != "True" || (string)element.Attribute("TickFrequency") != "1"))
-                            faults.Add("no snap to whole numbers: " + Source.Describe(window, element));
+                        if (element.Name.LocalName == "Slider" && Source.Reaches(methods, handler, @"Tag\s*\+\s*\w+\.Value"))
+                        {
+                            if ((string)element.Attribute("IsSnapToTickEnabled") != "True" || (string)element.Attribute("TickFrequency") != "1")
+                                faults.Add("no snap to whole numbers: " + Source.Describe(window, element));
+                            if (Source.BindingPath((string)element.Attribute("Value") ?? "") != (string)element.Attribute("Tag"))
+                                faults.Add("Value not bound to its Tag: " + Source.Describe(window, element));
+                        }
                     }
                 }
             }
