@@ -89,6 +89,29 @@ namespace R525P_Interface.Tests
             Assert.Empty(faults);
         }
 
+        // The range that a handler's ValidateTextBoxInput call checks, or null where it checks none.
+        static string CheckedRange(string body)
+        {
+            Match m = Regex.Match(body, @"ValidateTextBoxInput\(\(\(TextBox\)sender\), (-?\d+), (-?\d+)\)");
+            return m.Success ? m.Groups[1].Value + " to " + m.Groups[2].Value : null;
+        }
+
+        [Fact]
+        public void EnterAndLostFocusCheckTheSameRange()
+        {
+            XDocument xaml = Source.Xaml("NewInterface/MainInterface.xaml");
+            Dictionary<string, string> methods = Source.Methods(MainCode);
+            List<string> faults = new List<string>();
+            foreach (XElement textBox in xaml.Descendants().Where(e => e.Name.LocalName == "TextBox" && e.Attribute("KeyDown") != null && e.Attribute("LostFocus") != null))
+            {
+                string enter = CheckedRange(methods[(string)textBox.Attribute("KeyDown")]);
+                string leave = CheckedRange(methods[(string)textBox.Attribute("LostFocus")]);
+                if (enter != null && leave != null && enter != leave)
+                    faults.Add(enter + " on Enter, " + leave + " on leaving: " + Source.Describe("MainInterface.xaml", textBox));
+            }
+            Assert.Empty(faults);
+        }
+
         [Fact]
         public void RangeTextBoxesParseBoundIntegers()
         {

@@ -28,6 +28,7 @@ namespace R525P_Interface
         BackgroundWorker bgWorkerLoadSettingsFile = new BackgroundWorker();
         BackgroundWorker bgWorkerLoadFirmware = new BackgroundWorker();
         BackgroundWorker bgWorkerFindAddress = new BackgroundWorker();
+        ManualResetEvent realTimeQueryStopped = new ManualResetEvent(true);
         Process process;
         TuneWindow tuneWindow;
         ProgressWindow progressWindow;
@@ -185,6 +186,7 @@ namespace R525P_Interface
 
         public void sendCommand(string command)
         {
+            string originalCommand = command;
             try
             {
                 sendCounter++;
@@ -197,6 +199,7 @@ namespace R525P_Interface
                     {
                         bgWorkerRealTimeQuery.CancelAsync();
                         bgWorkerRealTimeQuery.Dispose();
+                        realTimeQueryStopped.WaitOne();
                         if (command != "")
                         {
                             if (command.Substring(1, 2) != "QA" && command.Substring(1, 2) != "QB")
@@ -343,10 +346,11 @@ namespace R525P_Interface
             {
                 if (sendCounter < 3)
                 {
-                    sendCommand(command);
+                    sendCommand(originalCommand);
                 }
                 else
                 {
+                    sendCounter = 0;
                     bool flag = false;
                     if (!flag)
                     {
@@ -1032,6 +1036,7 @@ namespace R525P_Interface
             {
                 bgWorkerRealTimeQuery.CancelAsync();
                 bgWorkerRealTimeQuery.Dispose();
+                realTimeQueryStopped.WaitOne();
                 Thread.Sleep(500);
             }
 
@@ -1402,7 +1407,7 @@ namespace R525P_Interface
         {
             if (e.Key == Key.Return)
             {
-                ValidateTextBoxInput(((TextBox)sender), -5000000, 5000000);
+                ValidateTextBoxInput(((TextBox)sender), -500000, 500000);
             }
         }
 
@@ -1684,10 +1689,12 @@ namespace R525P_Interface
                     Thread.Sleep(delay);
                 }
                 e.Cancel = true;
+                realTimeQueryStopped.Set();
 
             }
             catch (Exception)
             {
+                realTimeQueryStopped.Set();
 
                 if (bgWorkerRealTimeQuery.IsBusy)
                 {
@@ -1760,11 +1767,14 @@ namespace R525P_Interface
 
         public void StartRealTimeQueryThread()
         {
+            bgWorkerRealTimeQuery.CancelAsync();
+            realTimeQueryStopped.WaitOne();
             bgWorkerRealTimeQuery.Dispose();
             Thread.Sleep(100);
             bgWorkerRealTimeQuery = new BackgroundWorker();
             bgWorkerRealTimeQuery.DoWork += bgWorkerRealTimeQuery_DoWork;
             bgWorkerRealTimeQuery.WorkerSupportsCancellation = true;
+            realTimeQueryStopped.Reset();
             bgWorkerRealTimeQuery.RunWorkerAsync();
         }
 
