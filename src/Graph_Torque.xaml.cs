@@ -44,6 +44,10 @@ namespace R525P_Interface
             yAxis.Minimum = 0;
             yAxis.Maximum = 100;
             yAxis.MajorStep = 50;
+            yAxisMaximum = int.MinValue;
+            yAxisMinimum = int.MaxValue;
+            buttonStart.Content = "Start";
+            graphOn = false;
         }
 
         /// <summary>
@@ -115,14 +119,14 @@ namespace R525P_Interface
                                     else
                                         yAxis.MajorStep = 1;
                                 }
-                                if (steps > 500 && steps < 10000)
+                                if (steps >= 500 && steps < 10000)
                                 {
                                     if (Math.Round((steps / 3.0 / 100.0), 0) * 100 > 0)
                                         yAxis.MajorStep = Math.Round((steps / 3.0 / 100.0), 0) * 100;
                                     else
                                         yAxis.MajorStep = 1;
                                 }
-                                if (steps > 10000)
+                                if (steps >= 10000)
                                 {
                                     if (Math.Round((steps / 3.0 / 1000.0), 0) * 1000 > 0)
                                         yAxis.MajorStep = Math.Round((steps / 3.0 / 1000.0), 0) * 1000;

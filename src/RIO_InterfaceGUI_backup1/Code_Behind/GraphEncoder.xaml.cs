@@ -34,6 +34,10 @@ namespace R525P_Interface
             yAxis.Minimum = 0;
             yAxis.Maximum = 100;
             yAxis.MajorStep = 50;
+            yAxisMaximum = int.MinValue;
+            yAxisMinimum = int.MaxValue;
+            buttonStart.Content = "Start";
+            graphOn = false;
         }
         
         protected override void OnClosed(EventArgs e)
@@ -93,7 +97,7 @@ namespace R525P_Interface
                                         yAxis.MajorStep = 1;
                                 }
 
-                                if (yAxisRange > 500 && yAxisRange < 10000)
+                                if (yAxisRange >= 500 && yAxisRange < 10000)
                                 {
                                     if (Math.Round((yAxisRange / 3.0) / 100.0, 0) * 100 > 0)
                                         yAxis.MajorStep = Math.Round((yAxisRange / 3.0) / 100.0, 0) * 100;
@@ -101,7 +105,7 @@ namespace R525P_Interface
                                         yAxis.MajorStep = 1;
                                 }
 
-                                if (yAxisRange > 10000)
+                                if (yAxisRange >= 10000)
                                 {
                                     if (Math.Round((yAxisRange / 3.0) / 1000.0, 0) * 1000 > 0)
                                         yAxis.MajorStep = Math.Round((yAxisRange / 3.0) / 1000.0, 0) * 1000;
