@@ -35,10 +35,11 @@ namespace R525P_Interface
         private void textBoxCurrent_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox tb = (TextBox)sender;
+            int value;
 
-            if (tb.Text.Length > 0)
+            if (int.TryParse(tb.Text, out value))
             {
-                String sCommand = (string)tb.Tag + int.Parse(tb.Text);
+                String sCommand = (string)tb.Tag + value;
                 ((MainInterface)Owner).sendCommand(sCommand);
             }
         }
@@ -97,10 +98,11 @@ namespace R525P_Interface
         private void textBoxVx_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             TextBox tb = (TextBox)sender;
+            int value;
 
-            if (e.Key == System.Windows.Input.Key.Return && tb.Text.Length > 0)
+            if (e.Key == System.Windows.Input.Key.Return && int.TryParse(tb.Text, out value))
             {
-                String sCommand = tb.Tag.ToString() + int.Parse(tb.Text);
+                String sCommand = tb.Tag.ToString() + value;
 
                 //Send command buffer
                 ((MainInterface)Owner).sendCommand(sCommand);
@@ -113,6 +115,8 @@ namespace R525P_Interface
 
             itemSourcePhaseA.Clear();
             itemSourcePhaseB.Clear();
+            yAxisMaximum = -1000000;
+            yAxisMinimum = 1000000;
 
             myPositionPlot.ResetAllAxes();
             myPositionPlot.RefreshPlot(true);
@@ -167,7 +171,7 @@ namespace R525P_Interface
             }
             else
             {
-                String sCommand = "CD" + result;
+                String sCommand = "CD" + Math.Round(result / 0.05);
 
                 ((MainInterface)Owner).sendCommand(sCommand);
             }
@@ -187,13 +191,16 @@ namespace R525P_Interface
             TextBox tb = (TextBox)sender;
             (tb.ToolTip as ToolTip).IsOpen = false;
 
-            // Step 3: Allow only numbers, block everything else
+            // Step 3: Allow only numbers and one decimal point, block everything else
             string test = ((TextBox)sender).Text;
 
             if (!char.IsDigit(e.Text.ToCharArray()[0]))
                 e.Handled = true;
 
             if (e.Text.ToCharArray()[0] == '-' && tb.CaretIndex == 0 && !test.ToLowerInvariant().Contains('-'))
+                e.Handled = false;
+
+            if (e.Text.ToCharArray()[0] == '.' && !test.Contains('.'))
                 e.Handled = false;
         }
 
@@ -265,7 +272,7 @@ namespace R525P_Interface
             Console.WriteLine("yAxis.Minimum= " + yAxis.Minimum);
             Console.WriteLine("yAxis.Maximum= " + yAxis.Maximum);
 
-            scrollBarPosition.Maximum = linearAxisBottomPosition.Minimum;
+            scrollBarPosition.Maximum = linearAxisBottomPosition.Maximum - 10;
             scrollBarPosition.Value = scrollBarPosition.Maximum;
 
             myPositionPlot.RefreshPlot(true);
