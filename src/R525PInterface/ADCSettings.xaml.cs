@@ -33,33 +33,28 @@ namespace R525P_Interface
         void graphAnalog()
         {
             double maxvalue, adcoffset;
-            if (((MainInterface)Owner).textBoxMaxTorqueCurrent.Text != "" && txtADCOffset.Text != "" && ((MainInterface)Owner).myDataProperty.viewableMode == 2)
+            if (Double.TryParse(((MainInterface)Owner).textBoxMaxTorqueCurrent.Text, out maxvalue) && txtADCOffset.Text != "" && ((MainInterface)Owner).myDataProperty.viewableMode == 2)
             {
-                maxvalue = Double.Parse(((MainInterface)Owner).textBoxMaxTorqueCurrent.Text);
                 adcoffset = sliderOffset.Value;
                 ((MainInterface)Owner).lblCLTorqueRangeFrom.Content = Math.Round(maxvalue - 1023 * (maxvalue / (float)(1023 - adcoffset))).ToString();
             }
-            if (((MainInterface)Owner).textBoxMaxCLVelocity.Text != "" && txtADCOffset.Text != "" && ((MainInterface)Owner).myDataProperty.viewableMode == 3)
+            if (Double.TryParse(((MainInterface)Owner).textBoxMaxCLVelocity.Text, out maxvalue) && txtADCOffset.Text != "" && ((MainInterface)Owner).myDataProperty.viewableMode == 3)
             {
-                maxvalue = Double.Parse(((MainInterface)Owner).textBoxMaxCLVelocity.Text);
                 adcoffset = sliderOffset.Value;
                 ((MainInterface)Owner).lblCLVelocityRangeFrom.Content = Math.Round(maxvalue - 1023 * (maxvalue / (float)(1023 - adcoffset))).ToString();
             }
-            if (((MainInterface)Owner).textBoxMaxOLVelocity.Text != "" && txtADCOffset.Text != "" && ((MainInterface)Owner).myDataProperty.viewableMode == 0)
+            if (Double.TryParse(((MainInterface)Owner).textBoxMaxOLVelocity.Text, out maxvalue) && txtADCOffset.Text != "" && ((MainInterface)Owner).myDataProperty.viewableMode == 0)
             {
-                maxvalue = Double.Parse(((MainInterface)Owner).textBoxMaxOLVelocity.Text);
                 adcoffset = sliderOffset.Value;
                 ((MainInterface)Owner).lblOLVelocityRangeFrom.Content = Math.Round(maxvalue - 1023 * (maxvalue / (float)(1023 - adcoffset))).ToString();
             }
-            if (((MainInterface)Owner).textBoxOLPosition.Text != "" && txtADCOffset.Text != "" && ((MainInterface)Owner).myDataProperty.viewableMode == 1)
+            if (Double.TryParse(((MainInterface)Owner).textBoxOLPosition.Text, out maxvalue) && txtADCOffset.Text != "" && ((MainInterface)Owner).myDataProperty.viewableMode == 1)
             {
-                maxvalue = Double.Parse(((MainInterface)Owner).textBoxOLPosition.Text);
                 adcoffset = sliderOffset.Value;
                 ((MainInterface)Owner).lblOLPositionRangeFrom.Content = Math.Round(maxvalue - 1023 * (maxvalue / (float)(1023 - adcoffset))).ToString();
             }
-            if (((MainInterface)Owner).textBoxCLPosition.Text != "" && txtADCOffset.Text != "" && ((MainInterface)Owner).myDataProperty.viewableMode == 4)
+            if (Double.TryParse(((MainInterface)Owner).textBoxCLPosition.Text, out maxvalue) && txtADCOffset.Text != "" && ((MainInterface)Owner).myDataProperty.viewableMode == 4)
             {
-                maxvalue = Double.Parse(((MainInterface)Owner).textBoxCLPosition.Text);
                 adcoffset = sliderOffset.Value;
                 ((MainInterface)Owner).lblCLPositionRangeFrom.Content = Math.Round(maxvalue - 1023 * (maxvalue / (float)(1023 - adcoffset))).ToString();
             }
