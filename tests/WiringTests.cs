@@ -8,8 +8,8 @@ namespace R525P_Interface.Tests
 {
     public class WiringTests
     {
-        static readonly string MyDataCode = Source.Read("R525PInterface/MyData.cs");
-        static readonly string MainCode = Source.Read("NewInterface/MainInterface.xaml.cs");
+        static readonly string MyDataCode = Source.Read("MyData.cs");
+        static readonly string MainCode = Source.Read("MainInterface.xaml.cs");
 
         static string PropertyType(string name)
         {
@@ -99,7 +99,7 @@ namespace R525P_Interface.Tests
         [Fact]
         public void EnterAndLostFocusCheckTheSameRange()
         {
-            XDocument xaml = Source.Xaml("NewInterface/MainInterface.xaml");
+            XDocument xaml = Source.Xaml("MainInterface.xaml");
             Dictionary<string, string> methods = Source.Methods(MainCode);
             List<string> faults = new List<string>();
             foreach (XElement textBox in xaml.Descendants().Where(e => e.Name.LocalName == "TextBox" && e.Attribute("KeyDown") != null && e.Attribute("LostFocus") != null))
@@ -115,7 +115,7 @@ namespace R525P_Interface.Tests
         [Fact]
         public void RangeTextBoxesParseBoundIntegers()
         {
-            XDocument xaml = Source.Xaml("NewInterface/MainInterface.xaml");
+            XDocument xaml = Source.Xaml("MainInterface.xaml");
             string body = Source.Methods(MainCode)["updateTextBoxRangeFrom"];
             List<string> names = Regex.Matches(body, @"double\.Parse\((\w+)\.Text\)").Select(m => m.Groups[1].Value).ToList();
             Assert.Equal(4, names.Count);
