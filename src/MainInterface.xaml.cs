@@ -63,8 +63,8 @@ namespace R525P_Interface
         public MainInterface()
         {
 
-            int baudRate = (int)57600;     //115200, 56000, 57600,38400 etc
-            int dataBits = (int)8;
+            int baudRate = 57600;     //115200, 56000, 57600,38400 etc
+            int dataBits = 8;
             mySerialPort = new SerialPort(" ", baudRate, Parity.None, dataBits, StopBits.One);
             mySerialPort.Handshake = Handshake.None;
             mySerialPort.ReadTimeout = 3000;
@@ -106,15 +106,9 @@ namespace R525P_Interface
         private void updateValues(string command, int value)
         {
 
-            if (myDataProperty.GetType().GetProperty(command) != null)
-            {
-                if (_myDataProperty != null)
-                {
-                    Type type = myDataProperty.GetType();
-                    System.Reflection.PropertyInfo prop = type.GetProperty(command);
-                    prop.SetValue(_myDataProperty, value, null);
-                }
-            }
+            System.Reflection.PropertyInfo prop = myDataProperty.GetType().GetProperty(command);
+            if (prop != null)
+                prop.SetValue(_myDataProperty, value, null);
 
 
             if (velocityGraph != null && command == "QV")
@@ -351,13 +345,8 @@ namespace R525P_Interface
                 else
                 {
                     sendCounter = 0;
-                    bool flag = false;
-                    if (!flag)
-                    {
-                        flag = true;
-                        disconnect();
-                        Dispatcher.Invoke(new Action(() => { MessageBox.Show(Application.Current.MainWindow, "Cannot connect to device. " + e.Message, "Error!"); }));
-                    }
+                    disconnect();
+                    Dispatcher.Invoke(new Action(() => { MessageBox.Show(Application.Current.MainWindow, "Cannot connect to device. " + e.Message, "Error!"); }));
                     return;
                 }
 
@@ -438,7 +427,6 @@ namespace R525P_Interface
                 Thread.Sleep(1000);
 
 
-                myDataProperty.address = "";
                 _myDataProperty.address = "";
 
                 Dispatcher.Invoke((Action)(() =>
@@ -585,9 +573,7 @@ namespace R525P_Interface
         private void parseRelativeMove(TextBox tb)
         {
             int value;
-            bool flag = true;
-
-            flag = int.TryParse(tb.Text, out value);
+            bool flag = int.TryParse(tb.Text, out value);
 
             if (!flag)
             {
@@ -642,11 +628,11 @@ namespace R525P_Interface
 
             (tb.ToolTip as ToolTip).IsOpen = false;
 
-            string str = ((TextBox)sender).Text;
+            string str = tb.Text;
 
-            if (!char.IsDigit(e.Text.ToCharArray()[0])) e.Handled = true;
+            if (!char.IsDigit(e.Text[0])) e.Handled = true;
 
-            if (e.Text.ToCharArray()[0] == '-' && tb.CaretIndex == 0 && !(str.ToLowerInvariant().Contains('-'))) e.Handled = false;
+            if (e.Text[0] == '-' && tb.CaretIndex == 0 && !str.Contains('-')) e.Handled = false;
 
 
         }
@@ -727,8 +713,7 @@ namespace R525P_Interface
 
         private void buttonExecute_Click(object sender, RoutedEventArgs e)
         {
-            Button bt = (Button)sender;
-            TextBox tb = ((TextBox)((Button)sender).Tag);
+            TextBox tb = (TextBox)((Button)sender).Tag;
             string command = tb.Text;
             sendCommand(command);
         }
@@ -849,10 +834,10 @@ namespace R525P_Interface
 
         private void tabControl1_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var btn = (((TabItem)((TabControl)sender).SelectedItem).Tag);
+            object command = ((TabItem)((TabControl)sender).SelectedItem).Tag;
 
-            if (btn != null)
-                sendCommand(btn.ToString());
+            if (command != null)
+                sendCommand(command.ToString());
         }
 
 
@@ -1232,7 +1217,7 @@ namespace R525P_Interface
         private void RadioBtnOutputFunction_Checked(object sender, RoutedEventArgs e)
         {
             RadioButton rb = (RadioButton)sender;
-            string command = "OE" + (string)(rb.Tag);
+            string command = "OE" + rb.Tag;
             sendCommand(command);
         }
 
@@ -1417,7 +1402,7 @@ namespace R525P_Interface
             if (!isUpdating)
             {
                 RadioButton rb = (sender as RadioButton);
-                string command = (string)rb.Tag + "2";
+                string command = rb.Tag + "2";
                 sendCommand(command);
             }
 
@@ -1428,7 +1413,7 @@ namespace R525P_Interface
             if (!isUpdating)
             {
                 RadioButton rb = (sender as RadioButton);
-                string command = (string)rb.Tag + "1";
+                string command = rb.Tag + "1";
                 sendCommand(command);
             }
 
@@ -1440,7 +1425,7 @@ namespace R525P_Interface
             if (!isUpdating)
             {
                 RadioButton rb = (RadioButton)sender;
-                string command = "ES" + (string)rb.Tag;
+                string command = "ES" + rb.Tag;
                 sendCommand(command);
             }
         }
@@ -1493,7 +1478,6 @@ namespace R525P_Interface
                 progressWindow = new ProgressWindow();
                 progressWindow.Owner = this;
                 progressWindow.Show();
-                myDataProperty.address = comboBoxAddresses.SelectedItem.ToString();
                 _myDataProperty.address = comboBoxAddresses.SelectedItem.ToString();
                 bgWorkerRetreiveData.RunWorkerAsync();
             }
@@ -1557,7 +1541,6 @@ namespace R525P_Interface
                 comboBoxAddresses.IsEnabled = false;
                 progressWindow.Owner = this;
                 progressWindow.Show();
-                myDataProperty.address = comboBoxAddresses.SelectedItem.ToString();
                 _myDataProperty.address = comboBoxAddresses.SelectedItem.ToString();
                 bgWorkerRetreiveData.RunWorkerAsync();
             }
@@ -1568,7 +1551,6 @@ namespace R525P_Interface
                 comboBoxAddresses.IsEnabled = false;
                 progressWindow.Owner = this;
                 progressWindow.Show();
-                myDataProperty.address = comboBoxAddresses.SelectedItem.ToString();
                 _myDataProperty.address = comboBoxAddresses.SelectedItem.ToString();
                 bgWorkerRetreiveData.RunWorkerAsync();
             }
@@ -1596,7 +1578,7 @@ namespace R525P_Interface
             if (!isUpdating)
             {
                 RadioButton rb = (sender as RadioButton);
-                string command = (string)rb.Tag + "0";
+                string command = rb.Tag + "0";
                 sendCommand(command);
             }
         }
@@ -1721,9 +1703,9 @@ namespace R525P_Interface
                 sendQCounter++;
                 bool parsed;
                 string inData;
-                string sendCommand = _myDataProperty.address + command + "\r\n";
+                string commandLine = _myDataProperty.address + command + "\r\n";
                 mySerialPort.DiscardInBuffer();
-                mySerialPort.Write(sendCommand);
+                mySerialPort.Write(commandLine);
                 inData = mySerialPort.ReadLine();
 
                 int value;
@@ -2054,11 +2036,11 @@ namespace R525P_Interface
 
             TextBox tb = (TextBox)sender;
 
-            string str = ((TextBox)sender).Text;
+            string str = tb.Text;
 
-            if (!char.IsDigit(e.Text.ToCharArray()[0])) e.Handled = true;
+            if (!char.IsDigit(e.Text[0])) e.Handled = true;
 
-            if (e.Text.ToCharArray()[0] == '-' && tb.CaretIndex == 0 && !(str.ToLowerInvariant().Contains('-'))) e.Handled = false;
+            if (e.Text[0] == '-' && tb.CaretIndex == 0 && !str.Contains('-')) e.Handled = false;
         }
 
         private void StepEdge_Click(object sender, RoutedEventArgs e)
@@ -2066,7 +2048,7 @@ namespace R525P_Interface
             if (!isUpdating)
             {
                 RadioButton rb = (RadioButton)sender;
-                string command = "SE" + (string)rb.Tag;
+                string command = "SE" + rb.Tag;
                 sendCommand(command);
             }
         }
