@@ -28,7 +28,6 @@ namespace R525P_Interface
 
         private void buttonExecute_Click(object sender, RoutedEventArgs e)
         {
-            Button btnSender = (Button)sender;
             TextBox currentTextBox = (TextBox)((Button)sender).Tag;
             if (currentTextBox.Text.Length > 1)
             {

@@ -34,22 +34,21 @@ namespace R525P_Interface
                 return;
             TextBox tb = (TextBox)sender;
             (tb.ToolTip as ToolTip).IsOpen = false;
-            string s = ((TextBox)sender).Text;
-            if (!char.IsDigit(e.Text.ToCharArray()[0]))
+            string s = tb.Text;
+            if (!char.IsDigit(e.Text[0]))
                 e.Handled = true;
-            if (e.Text.ToCharArray()[0] == '-' && tb.CaretIndex == 0 && !s.ToLowerInvariant().Contains('-'))
+            if (e.Text[0] == '-' && tb.CaretIndex == 0 && !s.Contains('-'))
                 e.Handled = false;
         }
 
         void parseSetTarget(TextBox tb)
         {
             int result;
-            bool isValid = true;
-            isValid = int.TryParse(tb.Text, out result);
+            bool isValid = int.TryParse(tb.Text, out result);
 
             if (!isValid)
             {
-                (((tb.ToolTip as ToolTip).Content) as TextBlock).Text = "Invalid Value. Must be between " + int.MinValue + " and " + int.MaxValue;
+                ((tb.ToolTip as ToolTip).Content as TextBlock).Text = "Invalid Value. Must be between " + int.MinValue + " and " + int.MaxValue;
                 (tb.ToolTip as ToolTip).PlacementTarget = tb;
                 (tb.ToolTip as ToolTip).IsOpen = true;
                 tb.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
@@ -66,7 +65,6 @@ namespace R525P_Interface
 
                 parseSetTarget((TextBox)sender);
             }
-            else return;
         }
 
         private void txtSetTarget_LostFocus(object sender, RoutedEventArgs e)

@@ -184,23 +184,23 @@ namespace R525P_Interface
 
         private void txtCaptureEvery_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Step 1: This approach doesn't address the Enter Key Event being called when pressing the enter key.
+            // This approach doesn't address the Enter Key Event being called when pressing the enter key.
             if (e.Text == "\r") return;
 
-            // Step 2: Cause the tooltip to close with every entry made into the textbox
+            // Cause the tooltip to close with every entry made into the textbox
             TextBox tb = (TextBox)sender;
             (tb.ToolTip as ToolTip).IsOpen = false;
 
-            // Step 3: Allow only numbers and one decimal point, block everything else
-            string test = ((TextBox)sender).Text;
+            // Allow only numbers and one decimal point, block everything else
+            string text = tb.Text;
 
-            if (!char.IsDigit(e.Text.ToCharArray()[0]))
+            if (!char.IsDigit(e.Text[0]))
                 e.Handled = true;
 
-            if (e.Text.ToCharArray()[0] == '-' && tb.CaretIndex == 0 && !test.ToLowerInvariant().Contains('-'))
+            if (e.Text[0] == '-' && tb.CaretIndex == 0 && !text.Contains('-'))
                 e.Handled = false;
 
-            if (e.Text.ToCharArray()[0] == '.' && !test.Contains('.'))
+            if (e.Text[0] == '.' && !text.Contains('.'))
                 e.Handled = false;
         }
 
@@ -231,10 +231,10 @@ namespace R525P_Interface
             phaseA.ItemsSource = itemSourcePhaseA;
             phaseB.ItemsSource = itemSourcePhaseB;
 
-            int temp_yAxisRange = (int)Math.Round((double)Math.Abs(yAxisMaximum - yAxisMinimum));
+            int yAxisRange = Math.Abs(yAxisMaximum - yAxisMinimum);
 
-            yAxis.Maximum = yAxisMaximum + 0.1 * temp_yAxisRange;
-            yAxis.Minimum = yAxisMinimum - 0.1 * temp_yAxisRange;
+            yAxis.Maximum = yAxisMaximum + 0.1 * yAxisRange;
+            yAxis.Minimum = yAxisMinimum - 0.1 * yAxisRange;
 
             if(txtCaptureEvery.Text != "0")
                 linearAxisBottomPosition.Maximum = 127 * double.Parse(txtCaptureEvery.Text);
@@ -242,28 +242,28 @@ namespace R525P_Interface
                 linearAxisBottomPosition.Maximum = 127;
 
 
-            if (temp_yAxisRange != 0)
+            if (yAxisRange != 0)
             {
-                if (temp_yAxisRange < 500)
+                if (yAxisRange < 500)
                 {
-                    if (Math.Round((temp_yAxisRange / 3.0) / 10.0, 0) * 10 > 0)
-                        yAxis.MajorStep = Math.Round((temp_yAxisRange / 3.0) / 10.0, 0) * 10;
+                    if (Math.Round((yAxisRange / 3.0) / 10.0, 0) * 10 > 0)
+                        yAxis.MajorStep = Math.Round((yAxisRange / 3.0) / 10.0, 0) * 10;
                     else
                         yAxis.MajorStep = 1;
                 }
 
-                if (temp_yAxisRange >= 500 && temp_yAxisRange < 10000)
+                if (yAxisRange >= 500 && yAxisRange < 10000)
                 {
-                    if (Math.Round((temp_yAxisRange / 3.0) / 100.0, 0) * 100 > 0)
-                        yAxis.MajorStep = Math.Round((temp_yAxisRange / 3.0) / 100.0, 0) * 100;
+                    if (Math.Round((yAxisRange / 3.0) / 100.0, 0) * 100 > 0)
+                        yAxis.MajorStep = Math.Round((yAxisRange / 3.0) / 100.0, 0) * 100;
                     else
                         yAxis.MajorStep = 1;
                 }
 
-                if (temp_yAxisRange >= 10000)
+                if (yAxisRange >= 10000)
                 {
-                    if (Math.Round((temp_yAxisRange / 3.0) / 1000.0, 0) * 1000 > 0)
-                        yAxis.MajorStep = Math.Round((temp_yAxisRange / 3.0) / 1000.0, 0) * 1000;
+                    if (Math.Round((yAxisRange / 3.0) / 1000.0, 0) * 1000 > 0)
+                        yAxis.MajorStep = Math.Round((yAxisRange / 3.0) / 1000.0, 0) * 1000;
                     else
                         yAxis.MajorStep = 1;
                 }
