@@ -49,7 +49,6 @@ namespace R525P_Interface
 
         public void updateValues(String command, int value)
         {
-            return;
         }
 
         private void Start_Graphing(object sender, RoutedEventArgs e)
@@ -136,7 +135,6 @@ namespace R525P_Interface
 
         private void scrollBarEncoder_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            double value = ((System.Windows.Controls.Primitives.ScrollBar)sender).Value;
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)

@@ -175,7 +175,7 @@ namespace R525P_Interface
         {
             if (myTimerCF != null)
             {
-                myTimerCF.Change(-1, -1);
+                myTimerCF.Change(Timeout.Infinite, Timeout.Infinite);
                 myTimerCF.Dispose();
             }
         }

@@ -197,7 +197,7 @@ namespace R525P_Interface
         {
             if (myTimerQP != null)
             {
-                myTimerQP.Change(-1, -1);
+                myTimerQP.Change(Timeout.Infinite, Timeout.Infinite);
                 myTimerQP.Dispose();
             }
         }

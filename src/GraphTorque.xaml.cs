@@ -162,7 +162,7 @@ namespace R525P_Interface
         {
             if (myTimerQT != null)
             {
-                myTimerQT.Change(-1, -1);
+                myTimerQT.Change(Timeout.Infinite, Timeout.Infinite);
                 myTimerQT.Dispose();
             }
         }

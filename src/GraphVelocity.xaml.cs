@@ -163,14 +163,13 @@ namespace R525P_Interface
         /// </summary>
         private void scrollBarVelocity_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            double i = ((ScrollBar) sender).Value;
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (myTimerQV != null)
             {
-                myTimerQV.Change(-1, -1);
+                myTimerQV.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                 myTimerQV.Dispose();
             }
         }
