@@ -7,12 +7,12 @@ namespace R525P_Interface
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return ((int)value == 0) ? false : true;
+            return (int)value != 0;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return (true);
+            return true;
         }
     }
 }

@@ -101,7 +101,7 @@ namespace R525P_Interface
             }
         }
 
-        #region Methods
+        #region Properties
 
         public int MD
         {
@@ -182,7 +182,7 @@ namespace R525P_Interface
 
         public Nullable<bool> flag0
         {
-            get { if (_flag0.HasValue) return _flag0; else return null; }
+            get { return _flag0; }
             set { _flag0 = value; RaisePropertyChanged("flag0"); }
         }
 
@@ -589,7 +589,7 @@ namespace R525P_Interface
             set { _RMS = value; RaisePropertyChanged("RMS"); }
         }
 
-        #endregion Methods
+        #endregion Properties
 
         #region BindingProperties
 

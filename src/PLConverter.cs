@@ -18,7 +18,7 @@ namespace R525P_Interface
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return (1);
+            return 1;
         }
     }
 }
